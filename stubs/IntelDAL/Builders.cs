@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Intel.DAL.Common.BinaryUtilities;
+using Intel.DAL.Common.DataTree;
 using Intel.DAL.Services.Job;
 
 namespace Intel.DAL.Builders
@@ -177,12 +178,12 @@ namespace Intel.DAL.Builders
 
         public void Read(string name)
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node => target.ReadRegister(node, name));
         }
 
         public void Write(string name, BitData value)
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node => target.WriteRegister(node, name, value));
         }
 
         public void RegRead(string name)
@@ -212,12 +213,16 @@ namespace Intel.DAL.Builders
 
         public void IORead(uint port, EAccessWidth width)
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node => new DataNode("io", new BitData((int)width, target.ReadIO(port, (int)width / 8))));
         }
 
         public void IOWrite(uint port, EAccessWidth width, BitData data)
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node =>
+            {
+                target.WriteIO(port, data.ReadByteArray(0, (int)width / 8));
+                return null;
+            });
         }
     }
 }

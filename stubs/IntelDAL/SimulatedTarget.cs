@@ -25,7 +25,6 @@ namespace Intel.DAL.MasterFrame
         private Dictionary<string, string> configuration = new Dictionary<string, string>();
         private Node physicalRoot = new Node("PhysicalRoot", null);
         private LNodeRoot logicalRoot = new LNodeRoot();
-        private ByteSpace memory = new ByteSpace();
         #endregion
 
         #region Constructor
@@ -275,93 +274,6 @@ namespace Intel.DAL.MasterFrame
         public List<BitData> FuseReadLogical(LNode node, string fusesBlockName, List<string> fuseNameList)
         {
             return FuseReadPhysical(node, fusesBlockName, fuseNameList);
-        }
-        #endregion
-
-        #region Memory and IO
-        /// <summary>
-        /// Reads count x size bytes of memory, little-endian; a virtual address is the physical one.
-        /// </summary>
-        public BitData Memblock(LNode node, Address address, uint count, uint size)
-        {
-            return new BitData((int)(count * size * 8), memory.Read(address.Value, (int)(count * size)));
-        }
-
-        public void Memblock(LNode node, Address address, uint count, uint size, BitData data)
-        {
-            memory.Write(address.Value, data.ReadByteArray(0, (int)(count * size)));
-        }
-
-        public byte Port(LNode node, uint address)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void Port(LNode node, uint address, byte data)
-        {
-            throw new NotImplementedException();
-        }
-
-        public ushort Wport(LNode node, uint address)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void Wport(LNode node, uint address, ushort data)
-        {
-            throw new NotImplementedException();
-        }
-
-        public uint Dport(LNode node, uint address)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void Dport(LNode node, uint address, uint data)
-        {
-            throw new NotImplementedException();
-        }
-        #endregion
-
-        #region CPUID
-        public BitData Cpuid_eax(LNodeThread thread)
-        {
-            throw new NotImplementedException();
-        }
-
-        public BitData Cpuid_eax(LNodeThread thread, uint leaf, uint subleaf)
-        {
-            throw new NotImplementedException();
-        }
-
-        public BitData Cpuid_ebx(LNodeThread thread)
-        {
-            throw new NotImplementedException();
-        }
-
-        public BitData Cpuid_ebx(LNodeThread thread, uint leaf, uint subleaf)
-        {
-            throw new NotImplementedException();
-        }
-
-        public BitData Cpuid_ecx(LNodeThread thread)
-        {
-            throw new NotImplementedException();
-        }
-
-        public BitData Cpuid_ecx(LNodeThread thread, uint leaf, uint subleaf)
-        {
-            throw new NotImplementedException();
-        }
-
-        public BitData Cpuid_edx(LNodeThread thread)
-        {
-            throw new NotImplementedException();
-        }
-
-        public BitData Cpuid_edx(LNodeThread thread, uint leaf, uint subleaf)
-        {
-            throw new NotImplementedException();
         }
         #endregion
     }
