@@ -1,5 +1,4 @@
 // Part of the Intel DAL stand-in (stubs/IntelDAL): not Intel DAL, only the calls that ITP2commands makes.
-using System;
 using System.Collections.Generic;
 using Intel.DAL.Common.BinaryUtilities;
 using Intel.DAL.Common.DataTree;
@@ -163,17 +162,17 @@ namespace Intel.DAL.Builders
 
         public void Write(BitData address, BitData data)
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node => target.WriteI2C(node, address, data));
         }
 
         public void Read(BitData address, uint count)
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node => target.ReadI2C(node, address, count));
         }
 
         public void StopTransaction()
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node => null);
         }
 
         public void Read(string name)
@@ -188,17 +187,17 @@ namespace Intel.DAL.Builders
 
         public void RegRead(string name)
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node => target.ReadTapRegister(node, name));
         }
 
         public void Read(RegAddress address)
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node => target.ReadRegisterBus(node, address));
         }
 
         public void Write(RegAddress address, BitData value)
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node => target.WriteRegisterBus(node, address, value));
         }
 
         public void RequestBreak(RedirectionBreak redirectionBreak)
@@ -208,7 +207,7 @@ namespace Intel.DAL.Builders
 
         public void Shift(EJtagState state, uint bits, BitData data, bool capture)
         {
-            throw new NotImplementedException();
+            block.Operations.Add(node => target.Shift(node, state, bits, data, capture));
         }
 
         public void IORead(uint port, EAccessWidth width)

@@ -50,6 +50,10 @@ namespace Intel.DAL.MasterFrame
                 debugPort.HardwareID = Setting("hardware_id");
                 debugPort.HardwareType = Setting("hardware_type");
                 debugPort.DeviceType = Setting("device_type");
+                foreach (string address in Setting("i2c_devices").Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    debugPort.I2CDevices[(uint)Number(address)] = new I2CDevice();
+                }
                 tapParent = debugPort;
             }
             int boundaryScanLength = (int)Number(Setting("boundary_scan_length"));

@@ -123,6 +123,17 @@ namespace Intel.DAL.Services.TargetTopology
 
         /// <summary>Gets the hardware type.</summary>
         public string HardwareType { get; internal set; }
+
+        internal Dictionary<uint, I2CDevice> I2CDevices = new Dictionary<uint, I2CDevice>();
+    }
+
+    /// <summary>
+    /// An I2C device behind the debug port: 256 bytes and a pointer into them.
+    /// </summary>
+    internal class I2CDevice
+    {
+        internal byte[] Memory = new byte[256];
+        internal byte Pointer;
     }
 
     /// <summary>

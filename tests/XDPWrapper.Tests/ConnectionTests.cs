@@ -30,7 +30,7 @@ namespace XDPWrapper.Tests
         /// <summary>
         /// Creates an ITP2commands on a target configuration of that text.
         /// </summary>
-        private static ITP2commands WithConfiguration(string text)
+        internal static ITP2commands WithConfiguration(string text)
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, text);
