@@ -99,11 +99,6 @@ namespace Intel.DAL.MasterFrame
             }
             return text.Length == 0 ? 0 : ulong.Parse(text);
         }
-
-        private List<LNodeThread> Threads
-        {
-            get { return logicalRoot.FindRelatedLNodeThreads(EEnabledType.Enabled); }
-        }
         #endregion
 
         #region Commands Library
@@ -189,6 +184,11 @@ namespace Intel.DAL.MasterFrame
         #endregion
 
         #region Run Control
+        private List<LNodeThread> Threads
+        {
+            get { return logicalRoot.FindRelatedLNodeThreads(EEnabledType.Enabled); }
+        }
+
         public void Halt(LNodeThread thread)
         {
             thread.ExecutionState = EExecutionState.Halted;
