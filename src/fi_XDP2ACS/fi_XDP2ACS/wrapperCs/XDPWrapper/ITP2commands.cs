@@ -234,7 +234,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
                 {
                     throw new Exception("Call 'Initialize' function first!");
                 }
-                retVal = ((Node)this.lnodeThread.Jtag).FindAncestor<PNodeDebugPort>().HardwareID.ToString();
+                retVal = this.lnodeThread.Jtag.FindAncestor<PNodeDebugPort>().HardwareID.ToString();
             }
             catch (Exception e)
             {
@@ -456,7 +456,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
                     throw new Exception("Call 'Initialize' function first!");
                 }
 
-                return ((Node)((Node)this.lnodeThread.Jtag).FindAncestor<PNodeDebugPort>()).DeviceType.ToString();
+                return this.lnodeThread.Jtag.FindAncestor<PNodeDebugPort>().DeviceType.ToString();
             }
             catch (Exception e)
             {
@@ -476,7 +476,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
                 {
                     throw new Exception("Call 'Initialize' function first!");
                 }
-                return ((Node)this.lnodeThread.Jtag).FindAncestor<PNodeDebugPort>().HardwareType.ToString();
+                return this.lnodeThread.Jtag.FindAncestor<PNodeDebugPort>().HardwareType.ToString();
             }
             catch (Exception e)
             {
@@ -529,7 +529,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
         {
             try
             {
-                IServiceExecutionControl svcExecCon = ((Node)this._lThreads[lnodeThreadIndex]).GetService<IServiceExecutionControl>();
+                IServiceExecutionControl svcExecCon = this._lThreads[lnodeThreadIndex].GetService<IServiceExecutionControl>();
                 if (svcExecCon.ExecutionState == EExecutionState.Running)
                 {
                     execCmd.Halt(this._lThreads[lnodeThreadIndex]);
@@ -550,7 +550,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             try
             {
 
-                IServiceExecutionControl svcExecCon = ((Node)lnodeThread).GetService<IServiceExecutionControl>();
+                IServiceExecutionControl svcExecCon = lnodeThread.GetService<IServiceExecutionControl>();
                 if (svcExecCon.ExecutionState == EExecutionState.Running)
                 {
                     execCmd.Halt(lnodeThread);
@@ -570,7 +570,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
         {
             try
             {
-                IServiceExecutionControl svcExecCon = ((Node)lnodeThread).GetService<IServiceExecutionControl>();
+                IServiceExecutionControl svcExecCon = lnodeThread.GetService<IServiceExecutionControl>();
                 if (svcExecCon.ExecutionState == EExecutionState.Halted)
                 {
                     execCmd.Go(lnodeThread);
@@ -590,7 +590,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
         {
             try
             {
-                IServiceExecutionControl svcExecCon = ((Node)this._lThreads[lnodeThreadIndex]).GetService<IServiceExecutionControl>();
+                IServiceExecutionControl svcExecCon = this._lThreads[lnodeThreadIndex].GetService<IServiceExecutionControl>();
                 if (svcExecCon.ExecutionState == EExecutionState.Halted)
                 {
                     execCmd.Go(this._lThreads[lnodeThreadIndex]);
@@ -738,21 +738,21 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
                 retBuffer = new byte[size];
                 if (size == 1)
                 {
-                    ioData = (uint)generalCommands.Port(lnodeThread, address);
+                    ioData = generalCommands.Port(lnodeThread, address);
                 }
                 else if (size == 2)
                 {
-                    ioData = (uint)generalCommands.Wport(lnodeThread, address);
+                    ioData = generalCommands.Wport(lnodeThread, address);
                 }
                 else if (size == 4)
                 {
-                    ioData = (uint)generalCommands.Dport(lnodeThread, address);
+                    ioData = generalCommands.Dport(lnodeThread, address);
                 }
                 else
                 {
                     for (int i = 0; i < size; i++)
                     {
-                        ioData = (uint)generalCommands.Port(lnodeThread, address++);
+                        ioData = generalCommands.Port(lnodeThread, address++);
                         retBuffer[i] = (byte)(ioData & 0xFF);
                     }
                     return retBuffer;
@@ -995,7 +995,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             RegAddress regAddress = new RegAddress("CRB32");
             rp = new RegParameter("addr", address);
             regAddress.AddParameter(rp);
-            rp = new RegParameter("tid", (ulong)0);
+            rp = new RegParameter("tid", 0);
             regAddress.AddParameter(rp);
 
             try
@@ -1073,7 +1073,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             RegAddress regAddressW = new RegAddress("CRB32");
             rp = new RegParameter("addr", address);
             regAddressW.AddParameter(rp);
-            rp = new RegParameter("tid", (ulong)0);
+            rp = new RegParameter("tid", 0);
             regAddressW.AddParameter(rp);
             BitData bdMSR = new BitData(32, data);
 
@@ -1110,7 +1110,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             RegAddress regAddress = new RegAddress("CRB64");
             rp = new RegParameter("addr", address);
             regAddress.AddParameter(rp);
-            rp = new RegParameter("tid", (ulong)0);
+            rp = new RegParameter("tid", 0);
             regAddress.AddParameter(rp);
 
             try
@@ -1160,7 +1160,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             RegAddress regAddressW = new RegAddress("CRB64");
             rp = new RegParameter("addr", address);
             regAddressW.AddParameter(rp);
-            rp = new RegParameter("tid", (ulong)0);
+            rp = new RegParameter("tid", 0);
             regAddressW.AddParameter(rp);
             BitData bdMSR = new BitData(64, data);
 
@@ -1197,11 +1197,11 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             RegAddress regAddress = new RegAddress("UCRB32");
             rp = new RegParameter("addr", address);
             regAddress.AddParameter(rp);
-            rp = new RegParameter("coreid", (ulong)0);
+            rp = new RegParameter("coreid", 0);
             regAddress.AddParameter(rp);
-            rp = new RegParameter("threadid", (ulong)0);
+            rp = new RegParameter("threadid", 0);
             regAddress.AddParameter(rp);
-            rp = new RegParameter("dstport", (ulong)(address >> 16));
+            rp = new RegParameter("dstport", address >> 16);
             regAddress.AddParameter(rp);
 
             try
@@ -1252,11 +1252,11 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             RegAddress regAddress = new RegAddress("UCRB64");
             rp = new RegParameter("addr", address);
             regAddress.AddParameter(rp);
-            rp = new RegParameter("coreid", (ulong)0);
+            rp = new RegParameter("coreid", 0);
             regAddress.AddParameter(rp);
-            rp = new RegParameter("threadid", (ulong)0);
+            rp = new RegParameter("threadid", 0);
             regAddress.AddParameter(rp);
-            rp = new RegParameter("dstport", (ulong)(address >> 16));
+            rp = new RegParameter("dstport", address >> 16);
             regAddress.AddParameter(rp);
 
             try
@@ -1308,11 +1308,11 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             RegAddress regAddressW = new RegAddress("UCRB32");
             rp = new RegParameter("addr", address);
             regAddressW.AddParameter(rp);
-            rp = new RegParameter("coreid", (ulong)0);
+            rp = new RegParameter("coreid", 0);
             regAddressW.AddParameter(rp);
-            rp = new RegParameter("threadid", (ulong)0);
+            rp = new RegParameter("threadid", 0);
             regAddressW.AddParameter(rp);
-            rp = new RegParameter("dstport", (ulong)(address >> 16));
+            rp = new RegParameter("dstport", address >> 16);
             regAddressW.AddParameter(rp);
             BitData bdMSR = new BitData(32, data);
 
