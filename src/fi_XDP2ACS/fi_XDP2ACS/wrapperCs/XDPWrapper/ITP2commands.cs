@@ -949,17 +949,17 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             try
             {
                 BitData readData;
-                IJob msrJob = jobService.CreateJob("TAP_FUNCTIONS");
-                IBuilderTapCmdReg builderTapCmdReg = (IBuilderTapCmdReg)jobService.GetBuilder(typeof(IBuilderTapCmdReg), msrJob.Main);
+                IJob tapJob = jobService.CreateJob("TAP_FUNCTIONS");
+                IBuilderTapCmdReg builderTapCmdReg = (IBuilderTapCmdReg)jobService.GetBuilder(typeof(IBuilderTapCmdReg), tapJob.Main);
                 builderTapCmdReg.RegRead("idcode");
-                IExecutionReceipt msrReceipt = msrJob.Execute(device);
-                if (msrReceipt.WaitCompletion(JOB_TIME_OUT) == false)
+                IExecutionReceipt tapReceipt = tapJob.Execute(device);
+                if (tapReceipt.WaitCompletion(JOB_TIME_OUT) == false)
                 {
-                    throw msrReceipt.ExecutionException;
+                    throw tapReceipt.ExecutionException;
                 }
-                if (msrReceipt.Status == EExecutionStatus.Completed)
+                if (tapReceipt.Status == EExecutionStatus.Completed)
                 {
-                    IStateNav nav = msrReceipt.GetData();
+                    IStateNav nav = tapReceipt.GetData();
                     if (nav.MoveToFirstChild() == true)
                     {
                         readData = (BitData)(((IStateAccess)nav).Read());
@@ -1001,17 +1001,17 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             try
             {
                 BitData readData;
-                IJob msrJob = jobService.CreateJob("READ_CRB32_REGISTER");
-                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), msrJob.Main);
+                IJob crbJob = jobService.CreateJob("READ_CRB32_REGISTER");
+                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), crbJob.Main);
                 builderRegBus.Read(regAddress);
-                IExecutionReceipt msrReceipt = msrJob.Execute(lnodeThread);
-                if (msrReceipt.WaitCompletion(JOB_TIME_OUT) == false)
+                IExecutionReceipt crbReceipt = crbJob.Execute(lnodeThread);
+                if (crbReceipt.WaitCompletion(JOB_TIME_OUT) == false)
                 {
-                    throw msrReceipt.ExecutionException;
+                    throw crbReceipt.ExecutionException;
                 }
-                if (msrReceipt.Status == EExecutionStatus.Completed)
+                if (crbReceipt.Status == EExecutionStatus.Completed)
                 {
-                    IStateNav nav = msrReceipt.GetData();
+                    IStateNav nav = crbReceipt.GetData();
                     if (nav.MoveToFirstChild() == true)
                     {
                         readData = (BitData)(((IStateAccess)nav).Read("data"));
@@ -1075,19 +1075,19 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             regAddressW.AddParameter(rp);
             rp = new RegParameter("tid", 0);
             regAddressW.AddParameter(rp);
-            BitData bdMSR = new BitData(32, data);
+            BitData bdCRB = new BitData(32, data);
 
             try
             {
-                IJob msrJob = jobService.CreateJob("WRITE_CRB32_REGISTER");
-                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), msrJob.Main);
-                builderRegBus.Write(regAddressW, bdMSR);
-                IExecutionReceipt msrReceipt = msrJob.Execute(lnodeThread);
-                if (msrReceipt.WaitCompletion(JOB_TIME_OUT) == false)
+                IJob crbJob = jobService.CreateJob("WRITE_CRB32_REGISTER");
+                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), crbJob.Main);
+                builderRegBus.Write(regAddressW, bdCRB);
+                IExecutionReceipt crbReceipt = crbJob.Execute(lnodeThread);
+                if (crbReceipt.WaitCompletion(JOB_TIME_OUT) == false)
                 {
-                    throw msrReceipt.ExecutionException;
+                    throw crbReceipt.ExecutionException;
                 }
-                if (msrReceipt.Status != EExecutionStatus.Completed)
+                if (crbReceipt.Status != EExecutionStatus.Completed)
                 {
                     throw new Exception("Operation WriteCRB32 is not completed!");
                 }
@@ -1116,17 +1116,17 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             try
             {
                 BitData readData;
-                IJob msrJob = jobService.CreateJob("READ_CRB64_REGISTER");
-                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), msrJob.Main);
+                IJob crbJob = jobService.CreateJob("READ_CRB64_REGISTER");
+                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), crbJob.Main);
                 builderRegBus.Read(regAddress);
-                IExecutionReceipt msrReceipt = msrJob.Execute(lnodeThread);
-                if (msrReceipt.WaitCompletion(JOB_TIME_OUT) == false)
+                IExecutionReceipt crbReceipt = crbJob.Execute(lnodeThread);
+                if (crbReceipt.WaitCompletion(JOB_TIME_OUT) == false)
                 {
-                    throw msrReceipt.ExecutionException;
+                    throw crbReceipt.ExecutionException;
                 }
-                if (msrReceipt.Status == EExecutionStatus.Completed)
+                if (crbReceipt.Status == EExecutionStatus.Completed)
                 {
-                    IStateNav nav = msrReceipt.GetData();
+                    IStateNav nav = crbReceipt.GetData();
                     if (nav.MoveToFirstChild() == true)
                     {
                         readData = (BitData)(((IStateAccess)nav).Read("data"));
@@ -1162,19 +1162,19 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             regAddressW.AddParameter(rp);
             rp = new RegParameter("tid", 0);
             regAddressW.AddParameter(rp);
-            BitData bdMSR = new BitData(64, data);
+            BitData bdCRB = new BitData(64, data);
 
             try
             {
-                IJob msrJob = jobService.CreateJob("WRITE_CRB64_REGISTER");
-                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), msrJob.Main);
-                builderRegBus.Write(regAddressW, bdMSR);
-                IExecutionReceipt msrReceipt = msrJob.Execute(lnodeThread);
-                if (msrReceipt.WaitCompletion(JOB_TIME_OUT) == false)
+                IJob crbJob = jobService.CreateJob("WRITE_CRB64_REGISTER");
+                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), crbJob.Main);
+                builderRegBus.Write(regAddressW, bdCRB);
+                IExecutionReceipt crbReceipt = crbJob.Execute(lnodeThread);
+                if (crbReceipt.WaitCompletion(JOB_TIME_OUT) == false)
                 {
-                    throw msrReceipt.ExecutionException;
+                    throw crbReceipt.ExecutionException;
                 }
-                if (msrReceipt.Status != EExecutionStatus.Completed)
+                if (crbReceipt.Status != EExecutionStatus.Completed)
                 {
                     throw new Exception("Operation WriteCRB64 is not completed!");
                 }
@@ -1207,17 +1207,17 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             try
             {
                 BitData readData;
-                IJob msrJob = jobService.CreateJob("READ_UCRB32_REGISTER");
-                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), msrJob.Main);
+                IJob ucrbJob = jobService.CreateJob("READ_UCRB32_REGISTER");
+                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), ucrbJob.Main);
                 builderRegBus.Read(regAddress);
-                IExecutionReceipt msrReceipt = msrJob.Execute(uncoreDevice);
-                if (msrReceipt.WaitCompletion(JOB_TIME_OUT) == false)
+                IExecutionReceipt ucrbReceipt = ucrbJob.Execute(uncoreDevice);
+                if (ucrbReceipt.WaitCompletion(JOB_TIME_OUT) == false)
                 {
-                    throw msrReceipt.ExecutionException;
+                    throw ucrbReceipt.ExecutionException;
                 }
-                if (msrReceipt.Status == EExecutionStatus.Completed)
+                if (ucrbReceipt.Status == EExecutionStatus.Completed)
                 {
-                    IStateNav nav = msrReceipt.GetData();
+                    IStateNav nav = ucrbReceipt.GetData();
                     if (nav.MoveToFirstChild() == true)
                     {
                         readData = (BitData)(((IStateAccess)nav).Read("data"));
@@ -1261,23 +1261,23 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
 
             try
             {
-                BitData bdMSR;
-                IJob msrJob = jobService.CreateJob("READ_UCRB64_REGISTER");
-                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), msrJob.Main);
+                BitData bdUCRB;
+                IJob ucrbJob = jobService.CreateJob("READ_UCRB64_REGISTER");
+                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), ucrbJob.Main);
                 builderRegBus.Read(regAddress);
-                IExecutionReceipt msrReceipt = msrJob.Execute(uncoreDevice);
-                if (msrReceipt.WaitCompletion(JOB_TIME_OUT) == false)
+                IExecutionReceipt ucrbReceipt = ucrbJob.Execute(uncoreDevice);
+                if (ucrbReceipt.WaitCompletion(JOB_TIME_OUT) == false)
                 {
-                    throw msrReceipt.ExecutionException;
+                    throw ucrbReceipt.ExecutionException;
                 }
-                if (msrReceipt.Status == EExecutionStatus.Completed)
+                if (ucrbReceipt.Status == EExecutionStatus.Completed)
                 {
-                    IStateNav nav = msrReceipt.GetData();
+                    IStateNav nav = ucrbReceipt.GetData();
                     if (nav.MoveToFirstChild() == true)
                     {
-                        bdMSR = (BitData)(((IStateAccess)nav).Read("data"));
-                        readData = bdMSR.Data[1];
-                        readData = (readData << 32) | bdMSR.Data[0];
+                        bdUCRB = (BitData)(((IStateAccess)nav).Read("data"));
+                        readData = bdUCRB.Data[1];
+                        readData = (readData << 32) | bdUCRB.Data[0];
                         return readData;
                     }
                     else
@@ -1314,19 +1314,19 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
             regAddressW.AddParameter(rp);
             rp = new RegParameter("dstport", address >> 16);
             regAddressW.AddParameter(rp);
-            BitData bdMSR = new BitData(32, data);
+            BitData bdUCRB = new BitData(32, data);
 
             try
             {
-                IJob msrJob = jobService.CreateJob("WRITE_CRB32_REGISTER");
-                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), msrJob.Main);
-                builderRegBus.Write(regAddressW, bdMSR);
-                IExecutionReceipt msrReceipt = msrJob.Execute(uncoreDevice);
-                if (msrReceipt.WaitCompletion(JOB_TIME_OUT) == false)
+                IJob ucrbJob = jobService.CreateJob("WRITE_CRB32_REGISTER");
+                IBuilderRegBus builderRegBus = (IBuilderRegBus)jobService.GetBuilder(typeof(IBuilderRegBus), ucrbJob.Main);
+                builderRegBus.Write(regAddressW, bdUCRB);
+                IExecutionReceipt ucrbReceipt = ucrbJob.Execute(uncoreDevice);
+                if (ucrbReceipt.WaitCompletion(JOB_TIME_OUT) == false)
                 {
-                    throw msrReceipt.ExecutionException;
+                    throw ucrbReceipt.ExecutionException;
                 }
-                if (msrReceipt.Status != EExecutionStatus.Completed)
+                if (ucrbReceipt.Status != EExecutionStatus.Completed)
                 {
                     throw new Exception("Operation WriteUCRB32 is not completed!");
                 }
