@@ -145,9 +145,9 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
                 }
                 this.debugportToUse = foundDebugPort[0]; //pick up 1st one found
             }
-            catch (Exception dbg)
+            catch (Exception e)
             {
-                throw dbg;
+                throw e;
             }
         }
 
@@ -381,9 +381,9 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
                 }
                 return null;
             }
-            catch (Exception I2C)
+            catch (Exception e)
             {
-                throw I2C;
+                throw e;
             }
         }
 
