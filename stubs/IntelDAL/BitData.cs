@@ -14,12 +14,6 @@ namespace Intel.DAL.Common.BinaryUtilities
         #endregion
 
         #region Constructor
-        /// <summary>Constructor of an empty value.</summary>
-        public BitData()
-        {
-            data = new uint[0];
-        }
-
         /// <summary>Constructor from a number.</summary>
         /// <param name="bitSize">Number of bits.</param>
         /// <param name="value">The value; bits above bitSize are dropped.</param>

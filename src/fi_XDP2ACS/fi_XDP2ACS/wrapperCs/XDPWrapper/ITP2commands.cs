@@ -357,7 +357,6 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
                     if (readSizeInBytes > 0)
                     {
                         retBuffer = new byte[readSizeInBytes];
-                        bdRead = new BitData();
                         TreeNav treeNav = execReceipt.GetDataTree();
                         int readIndex = 0;
                         treeNav.MoveToChild("Read");
@@ -633,7 +632,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
         /// <returns>a byte array of data read from memory</returns>
         public byte[] ReadTargetMemory(ulong address, int size)
         {
-            BitData bdRead = new BitData();
+            BitData bdRead;
             byte[] retBuffer = null;
             try
             {
