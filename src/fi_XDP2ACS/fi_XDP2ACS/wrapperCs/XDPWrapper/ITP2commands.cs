@@ -112,7 +112,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
         }
         #endregion
                 
-        #region Private Methods
+        #region Initialization
         /******************************************
          *
          * Initialization/Uninitialization API functions.
