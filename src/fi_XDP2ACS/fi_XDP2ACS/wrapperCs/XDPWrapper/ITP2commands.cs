@@ -966,7 +966,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
                     }
                     else
                     {
-                        throw new Exception(string.Format("Cannot read IDCODE!"));
+                        throw new Exception("Cannot read IDCODE!");
                     }
                 }
                 else
@@ -1416,7 +1416,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
                     }
                     else
                     {
-                        throw new Exception(string.Format("Cannot read SamplePreload register!"));
+                        throw new Exception("Cannot read SamplePreload register!");
                     }
                 }
                 else
@@ -1570,7 +1570,7 @@ namespace Intel.GALDETRO.Wrappers.XDPWrapper
                     }
                     else
                     {
-                        throw new Exception(string.Format("Cannot read PCUDATA register!"));
+                        throw new Exception("Cannot read PCUDATA register!");
                     }
                 }
                 else
